@@ -72,7 +72,7 @@ namespace BelroFen.Common.Forms.PersistWindowState
     [ComponentModel.DefaultValue(true)]
     [ComponentModel.Description("Persist the window size.")]
     [ComponentModel.Category("Persist Configuration")]
-    public bool PersistWindowSize { get; set; }
+    public bool PersistWindowSize { get; set; } = true;
 
     public enum PersistMethods
     {
