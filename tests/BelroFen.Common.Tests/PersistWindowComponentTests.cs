@@ -129,20 +129,23 @@ namespace BelroFen.Common.Tests
     public void CustomEventsSaveAndLoad()
     {
       WindowStateInfo saved = null;
-      var form = new PersistedForm();
-      var component = new PersistWindowComponent { Form = form, PersistMethod = PersistWindowComponent.PersistMethods.Custom };
-      component.SaveStateEvent += (sender, info) => saved = info;
-      form.Show();
-      form.Location = new Point(120, 90);
-      form.Size = new Size(300, 200);
-      form.Close();
-      Assert.Equal(new[] { 120, 90, 300, 200 }, new[] { saved.Left, saved.Top, saved.Width, saved.Height });
-
-      using (var reopened = new PersistedForm())
+      Func<Form, PersistWindowComponent> join = f =>
       {
-        var restorer = new PersistWindowComponent { Form = reopened, PersistMethod = PersistWindowComponent.PersistMethods.Custom };
-        restorer.LoadStateEvent += (sender, info) => restorer.SetWindowInfo(saved);
-        reopened.Show();
+        var component = new PersistWindowComponent { Form = f, PersistMethod = PersistWindowComponent.PersistMethods.Custom };
+        component.SaveStateEvent += (sender, info) => saved = info;
+        // The first form finds nothing saved yet; the reopened one is given the saved record.
+        component.LoadStateEvent += (sender, info) =>
+        {
+          if (saved != null)
+          {
+            component.SetWindowInfo(saved);
+          }
+        };
+        return component;
+      };
+      using (var reopened = RoundTrip(join))
+      {
+        Assert.Equal(new[] { 120, 90, 300, 200 }, new[] { saved.Left, saved.Top, saved.Width, saved.Height });
         Assert.Equal(new Rectangle(120, 90, 300, 200), reopened.Bounds);
       }
     }
