@@ -284,7 +284,7 @@ namespace BelroFen.Common.Forms.PersistWindowState
       // OpenSubKey returns null when the key is missing, and then nothing is restored. Missing
       // values fall back to the form's current ones. A value of another type makes the cast throw,
       // and OnLoad logs it.
-      Win32.RegistryKey key = Win32.Registry.CurrentUser.OpenSubKey(mRegistryPath);
+      using Win32.RegistryKey key = Win32.Registry.CurrentUser.OpenSubKey(mRegistryPath);
       string keyName = mParentForm.GetType().Namespace + "." + mParentForm.GetType().Name;
       if ((key != null))
       {
@@ -312,7 +312,7 @@ namespace BelroFen.Common.Forms.PersistWindowState
     private void SaveInfoToRegistry()
     {
       // Opens the key, or creates it on the first save.
-      Win32.RegistryKey key = Win32.Registry.CurrentUser.CreateSubKey(mRegistryPath);
+      using Win32.RegistryKey key = Win32.Registry.CurrentUser.CreateSubKey(mRegistryPath);
       string keyName = mParentForm.GetType().Namespace + "." + mParentForm.GetType().Name;
       key.SetValue(keyName + "_" + "Left", mWindowInfo.Left);
       key.SetValue(keyName + "_" + "Top", mWindowInfo.Top);
