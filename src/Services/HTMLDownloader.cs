@@ -42,8 +42,7 @@ namespace BelroFen.Common.Services
             string downloadString;
 
             WebRequest webRequest = WebRequest.Create(URL);
-            IWebProxy proxy = WebRequest.DefaultWebProxy;
-            webRequest.Proxy = proxy;
+            webRequest.Proxy = WebRequest.DefaultWebProxy;
             WebResponse webResponse;
             try
             {
